@@ -855,7 +855,7 @@ namespace RenvaVio
                     treeListView.SetObjects(infoList);
                     statusBar.HideStatusItems(StatusBarExtra.EStatusDisplayItem.E_SDI_PROGRESS_BAR | 
                                               StatusBarExtra.EStatusDisplayItem.E_SDI_CANCEL_BUTTON);
-                    if (completed.result == ERROR_CODES.ERROR_NO_ERROR)
+                    if (completed.result == ProgrammerWorker.EResultCodeType.ERC_OK)
                     {
                         ShowMessageBoxExtra(SRGeneral_Strings.AppRestartText, SRGeneral_Strings.AppRestartCaption,
                             System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
@@ -876,7 +876,7 @@ namespace RenvaVio
                     statusBar.LabelText = SRGeneral_Strings.Idle;
                     statusBar.HideStatusItems(StatusBarExtra.EStatusDisplayItem.E_SDI_PROGRESS_BAR | 
                                               StatusBarExtra.EStatusDisplayItem.E_SDI_CANCEL_BUTTON);
-                    if (completed.result == ERROR_CODES.ERROR_NO_ERROR)
+                    if (completed.result == ProgrammerWorker.EResultCodeType.ERC_OK)
                     {
                         ShowMessageBoxExtra(SRGeneral_Strings.SyncTimeOkText, SRGeneral_Strings.SyncTimeOkCaption,
                         System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);

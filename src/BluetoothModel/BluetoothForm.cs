@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using RenvaVio.ResourceModel;
+using Strings = RenvaVio.ResourceModel.Strings;
 using RenvaVio.NorvebexModel;
 
 namespace RenvaVio.BluetoothModel

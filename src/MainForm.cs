@@ -151,7 +151,7 @@ namespace RenvaVio
 
         private void PerformRestart()
         {
-            string applicationFile = Assembly.GetExecutingAssembly().CodeBase;
+            string applicationFile = Assembly.GetExecutingAssembly().Location;
 
             // ... create command line parameters
             ProcessStartInfo startInfo = new ProcessStartInfo();
@@ -204,7 +204,14 @@ namespace RenvaVio
             column4.Text = "Column 4";
             column4.FillsFreeSpace = true;
 
-            treeListView.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] { column1, column2, column3, column4 });
+            OLVColumn column5 = new OLVColumn();
+            column5.AspectName = "Column5";
+            column5.Width = 100;
+            column5.CellPadding = null; // some space around each cell's value
+            column5.Text = "Column 5";
+            column5.FillsFreeSpace = true;
+
+            treeListView.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] { column1, column2, column3, column4, column5 });
 
             UpdateTreeListViewGuiState();
         }

@@ -130,7 +130,40 @@ namespace BrightIdeasSoftware
                     Items.Add(MakeItem(i));
                 }
             }
+            ResizeFreeSpaceFillingColumns();
             Invalidate();
+        }
+
+        /// <summary>
+        /// The columns marked FillsFreeSpace share, in equal parts, the width that the other
+        /// columns leave free.
+        /// </summary>
+        private void ResizeFreeSpaceFillingColumns()
+        {
+            int freeSpace = ClientSize.Width;
+            List<OLVColumn> fillers = new List<OLVColumn>();
+            foreach (ColumnHeader header in Columns)
+            {
+                OLVColumn column = header as OLVColumn;
+                if (column != null && column.FillsFreeSpace)
+                {
+                    fillers.Add(column);
+                }
+                else
+                {
+                    freeSpace -= header.Width;
+                }
+            }
+            foreach (OLVColumn column in fillers)
+            {
+                column.Width = Math.Max(freeSpace / fillers.Count, 0);
+            }
+        }
+
+        protected override void OnResize(EventArgs e)
+        {
+            base.OnResize(e);
+            ResizeFreeSpaceFillingColumns();
         }
 
         public void BeginInit()

@@ -10,3 +10,4 @@ using RenvaVio.VersionModel;
 [assembly: ComVisible(false)]
 [assembly: AssemblyVersion(VersionClass.ASSEMBLY_VERSION_NUMBER)]
 [assembly: AssemblyFileVersion(VersionClass.ASSEMBLY_VERSION_NUMBER)]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("RenvaVio.Tests")]

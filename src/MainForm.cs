@@ -358,7 +358,7 @@ namespace RenvaVio
                 {
                     enabled = false;
                 }
-                else if (pivi.DeviceType != ProgrammerWorker.ProgressParameter.EDeviceType.ED_BLANK)
+                else if ((pivi.DeviceType != ProgrammerWorker.ProgressParameter.EDeviceType.ED_BLANK) && (pivi.DeviceType != ProgrammerWorker.ProgressParameter.EDeviceType.ED_PROGRAMMED))
                 {
                     enabled = false;
                 }

@@ -43,6 +43,9 @@ namespace RenvaVio.Tests
                 System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
                 timer.Tick += delegate { AnswerDialogs(); };
                 timer.Start();
+                // Program.Main takes this instance; Mono installs its own synchronization context
+                // as the window is made, so UiThreadContext is put back in its place.
+                MainForm.Instance.HandleCreated += delegate { SynchronizationContext.SetSynchronizationContext(context); };
                 typeof(MainForm).Assembly.GetType("RenvaVio.Program")
                     .GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args });
                 timer.Dispose();

@@ -14,8 +14,8 @@ namespace RenvaVio.ResourceModel.Strings
         public const string EraseButtonFooter = "Needs a programmed device";
 
         public const string ProgramButtonHeader = "Program";
-        public const string ProgramButtonText = "Programs the chosen firmware file into the selected device.";
-        public const string ProgramButtonFooter = "Needs a blank device and a firmware file";
+        public const string ProgramButtonText = "Programs the chosen firmware file into the selected blank device.\nA programmed device is first rebooted into its boot program.";
+        public const string ProgramButtonFooter = "Needs a firmware file";
 
         public const string EraseProgramButtonHeader = "Erase and program";
         public const string EraseProgramButtonText = "Erases the selected device, then programs the chosen firmware file.";

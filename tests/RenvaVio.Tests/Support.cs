@@ -137,7 +137,7 @@ namespace RenvaVio.Tests
             {
                 if (DateTime.Now > until)
                 {
-                    Assert.True(false, "timed out; dialogs: " + string.Join(" / ", Dialogs) + (Form == null ? "" :
+                    Assert.Fail("timed out; dialogs: " + string.Join(" / ", Dialogs) + (Form == null ? "" :
                         "; status: " + Invoke(() => StatusBar.LabelText + ", busy " + Worker.IsBusy + ", " + SynchronizationContext.Current)));
                 }
                 Assert.True(thread.IsAlive || !onUiThread, "the program has ended");

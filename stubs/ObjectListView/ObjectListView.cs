@@ -118,18 +118,8 @@ namespace BrightIdeasSoftware
                 }
             }
 
-            if (VirtualMode)
-            {
-                VirtualListSize = rows.Count;
-            }
-            else
-            {
-                Items.Clear();
-                for (int i = 0; i < rows.Count; i++)
-                {
-                    Items.Add(MakeItem(i));
-                }
-            }
+            // Rows are made as the list asks for them, in VirtualMode as the designer sets it.
+            VirtualListSize = rows.Count;
             ResizeFreeSpaceFillingColumns();
             Invalidate();
         }

@@ -418,20 +418,20 @@ namespace RenvaVio.AtmelModel
             /// <summary>
             /// Reads the mailbox back from the chip over the current bytes, then unpacks them into
             /// parameters. If fewer bytes arrive within the poll window, rawBytes keeps the
-            /// outgoing values and the fields come back unchanged. This always returns ER_SUCCESS
-            /// whatever the link did.
+            /// outgoing values, the fields come back unchanged and the read's ER_READ_FAIL is
+            /// returned.
             /// </summary>
             public EResultType Read(SerialPort serialPort)
             {
                 IntPtr p;
                 int size = Marshal.SizeOf(parameters);
 
-                p = Marshal.AllocHGlobal(size);
                 int address = (int)Atmel.APPLET_MAILBOX_ADDR;
                 // ToBytes supplies a buffer of exactly the mailbox size. Its contents are
                 // overwritten only when the full reply arrives.
                 byte[] rawBytes = ToBytes();
-                atmel.Boot_Read_Data(serialPort, address, ref rawBytes);
+                EResultType result = atmel.Boot_Read_Data(serialPort, address, ref rawBytes);
+                p = Marshal.AllocHGlobal(size);
                 try
                 {
                     // Copy from buffer
@@ -444,7 +444,7 @@ namespace RenvaVio.AtmelModel
                 {
                     Marshal.FreeHGlobal(p);
                 }
-                return EResultType.ER_SUCCESS;
+                return result;
             }
         }
 
@@ -777,7 +777,7 @@ namespace RenvaVio.AtmelModel
         /// <summary>
         /// Sends an R command for buffer.Length bytes and waits up to about 100 ms (10 polls of 10
         /// ms) for all of them to be buffered. If they never arrive, the buffer is left as passed
-        /// in and the result is still ER_SUCCESS.
+        /// in and the result is ER_READ_FAIL.
         /// </summary>
         public EResultType Boot_Read_Data(
             SerialPort serialPort,
@@ -785,7 +785,7 @@ namespace RenvaVio.AtmelModel
         ref byte[] buffer
         )
         {
-            EResultType returnValue = EResultType.ER_SUCCESS;
+            EResultType returnValue = EResultType.ER_READ_FAIL;
             string commandText = String.Format("R{0:X8},{1:X8}#", address, buffer.Length);
             serialPort.Write(commandText);
             for (int c = 0; c < 10; c++)
@@ -793,6 +793,7 @@ namespace RenvaVio.AtmelModel
                 if (serialPort.BytesToRead >= buffer.Length)
                 {
                     serialPort.Read(buffer, 0, buffer.Length);
+                    returnValue = EResultType.ER_SUCCESS;
                     break;
                 }
                 System.Threading.Thread.Sleep(10);
@@ -884,8 +885,8 @@ namespace RenvaVio.AtmelModel
 
         /// <summary>
         /// Polls once for completion after a fixed 700 ms pause, so each call takes at least that
-        /// long. A failed read of the command word returns ER_STILL_RUNNING rather than an error,
-        /// so a dropped link only ends by timeout. Completion is detected when the command word
+        /// long. A failed read of the command word gives ER_STILL_RUNNING until timeoutMS has
+        /// passed since Go, then ER_TIMEOUT, so a dropped link ends by timeout. Completion is detected when the command word
         /// equals the bitwise complement of the value Go() saved. For example, a saved 0x00000002
         /// matches a read of 0xFFFFFFFD.
         /// </summary>
@@ -896,7 +897,7 @@ namespace RenvaVio.AtmelModel
 
             if (Boot_Read_Int(serialPort, APPLET_MAILBOX_COMMAND_ADDR, out command) != EResultType.ER_SUCCESS)
             {
-                return EResultType.ER_STILL_RUNNING;
+                return DateTime.Now > lastGoTime.AddMilliseconds(timeoutMS) ? EResultType.ER_TIMEOUT : EResultType.ER_STILL_RUNNING;
             }
             // Good result have the command inverted
             if (~command == lastGoCommand)

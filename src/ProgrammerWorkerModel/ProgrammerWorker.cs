@@ -191,7 +191,7 @@ namespace RenvaVio.ProgrammerWorkerModel
             }
             catch(Exception)
             {
-
+                result = EResultCodeType.ERC_FAILED;
             }
             finally
             {
@@ -202,7 +202,7 @@ namespace RenvaVio.ProgrammerWorkerModel
                 }
             }
 
-            // If an operation throws, result keeps its initial ERC_OK.
+            // If an operation throws, the result is ERC_FAILED.
             completed.result = result;
 
             // Cancellation is checked only after the operation returns. e.Cancel makes
@@ -328,6 +328,10 @@ namespace RenvaVio.ProgrammerWorkerModel
                     Thread.Sleep(500);
                 }
             }
+            else
+            {
+                return EResultCodeType.ERC_FAILED;
+            }
             return EResultCodeType.ERC_OK;
         }
 
@@ -417,7 +421,7 @@ namespace RenvaVio.ProgrammerWorkerModel
 
                 // MUST call LowLevelInit.  In Atmel Dataflash Boot Program, initialization of the clock
                 // and the SPI to talk to the DataFlash is done via an applet which must be written and run.
-                LowLevelInitDevice(serialPort);
+                returnValue = LowLevelInitDevice(serialPort);
                 if (returnValue == EResultCodeType.ERC_OK)
                 {
                     returnValue = UploadFirmware(serialPort);
@@ -507,7 +511,10 @@ namespace RenvaVio.ProgrammerWorkerModel
             }
 
             // Read back the init command result
-            mailBox.Read(serialPort);
+            if (mailBox.Read(serialPort) != Atmel.EResultType.ER_SUCCESS)
+            {
+                return EResultCodeType.ERC_FAILED;
+            }
 
             uint flashMemoryOffset = 0;
             uint bufferAddress = mailBox.parameters.initCommandOut.bufferAddress;
@@ -637,7 +644,7 @@ namespace RenvaVio.ProgrammerWorkerModel
             }
             catch (Exception)
             {
-
+                return EResultCodeType.ERC_FAILED;
             }
 
             return EResultCodeType.ERC_OK;

@@ -25,7 +25,7 @@ namespace RenvaVioDevice
     {
         const string USAGE = "usage: RenvaVioDevice.exe --port /dev/ttyACM<n> [--mode app|boot] [--serial A1234]\n" +
                              "       [--firmware 2.0.1] [--bluetooth on|off] [--clock ok|err] [--flash-file flash.bin]\n" +
-                             "       [--applet ok|hang]";
+                             "       [--applet ok|hang|hang-first|mute] [--read ok|none] [--reboot ok|err]";
 
         const string ENUM_USB_KEY = @"SYSTEM\CurrentControlSet\Enum\USB\";
         const string APPLICATION_ID = "VID_1781&PID_0F1C";
@@ -48,6 +48,8 @@ namespace RenvaVioDevice
         readonly byte[] flash = new byte[0x100000];     // SAM4SD16: 1 MB flash
         int flashEnd;
         uint gpnvm;
+        int appletRuns;
+        bool mute;
         readonly List<byte> input = new List<byte>();
 
         static int Main(string[] args)
@@ -205,7 +207,7 @@ namespace RenvaVioDevice
             switch (code)
             {
                 case "001":
-                    return data == "BOOT" ? "OK" : "ERR";
+                    return data == "BOOT" && Option("reboot", "ok") == "ok" ? "OK" : "ERR";
                 case "003":
                     return Option("serial", "A1234");
                 case "006":
@@ -232,6 +234,11 @@ namespace RenvaVioDevice
         {
             while (true)
             {
+                if (mute)
+                {
+                    input.Clear();
+                    return;
+                }
                 // Line ends between commands are ignored.
                 while (input.Count > 0 && (input[0] == '\n' || input[0] == '\r'))
                 {
@@ -285,7 +292,10 @@ namespace RenvaVioDevice
                         Send(ReadMemory(address, 4));
                         break;
                     case 'R':
-                        Send(ReadMemory(address, length));
+                        if (Option("read", "ok") == "ok")
+                        {
+                            Send(ReadMemory(address, length));
+                        }
                         break;
                     case 'G':
                         RunApplet();
@@ -348,8 +358,17 @@ namespace RenvaVioDevice
 
         void RunApplet()
         {
-            if (Option("applet", "ok") == "hang")
+            // hang: no applet completes; hang-first: the first one (the low-level init) does not;
+            // mute: the first one never hands back to the monitor, which answers nothing more.
+            string applet = Option("applet", "ok");
+            appletRuns++;
+            if (applet == "hang" || (applet == "hang-first" && appletRuns == 1))
             {
+                return;
+            }
+            if (applet == "mute")
+            {
+                mute = true;
                 return;
             }
 

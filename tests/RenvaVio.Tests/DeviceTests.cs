@@ -91,6 +91,23 @@ namespace RenvaVio.Tests
         }
 
         [Fact]
+        public void EraseRefusedByTheDeviceFailsAndLeavesItProgrammed()
+        {
+            using (StandInDevice device = new StandInDevice("--reboot", "err"))
+            using (AppUnderTest app = StartAndFind(device, "/env:devices"))
+            {
+                ProgrammerWorker.EResultCodeType? eraseResult = null;
+                app.Invoke(() => { app.Worker.RunWorkerCompleted += (s, e) => eraseResult = eraseResult ?? app.LastResult(); return true; });
+                app.Click(t => t.eraseButton);
+                app.Wait(() => eraseResult != null, false);
+                Assert.Equal(ProgrammerWorker.EResultCodeType.ERC_FAILED, eraseResult);
+                app.Wait(() => app.List.Items.Count > 0);
+                app.WaitIdle();
+                Assert.Equal(SRGeneral.NorvebexDevice, app.SelectedRow().DeviceName);
+            }
+        }
+
+        [Fact]
         public void EngineeringModeOffersEraseOnABlankDevice()
         {
             using (StandInDevice device = new StandInDevice("--mode", "boot"))

@@ -94,6 +94,22 @@ namespace RenvaVio.Tests
             }
         }
 
+        [Theory]
+        [InlineData(100, "--applet", "hang-first", ProgrammerWorker.EResultCodeType.ERC_COMPLETED_FAIL)] // the low-level init
+        [InlineData(100, "--read", "none", ProgrammerWorker.EResultCodeType.ERC_FAILED)] // the flash applet's init reply
+        [InlineData(0, "--applet", "ok", ProgrammerWorker.EResultCodeType.ERC_FAILED)] // an empty firmware file
+        public void AFailedStepStopsProgrammingAndIsReported(int length, string option, string value, ProgrammerWorker.EResultCodeType expected)
+        {
+            using (StandInDevice device = new StandInDevice("--mode", "boot", option, value))
+            using (AppUnderTest app = StartWithFirmware("failedstep", Firmware(length)))
+            {
+                app.Click(t => t.programButton);
+                app.WaitForDialog(SRGeneral_Strings.RestartAppText, 60);
+                Assert.Equal(expected, app.LastResult());
+                Assert.DoesNotContain("reset:", device.Output);
+            }
+        }
+
         static ProgrammerWorker.EResultCodeType ProgramThroughTheWorker(AppUnderTest app, string port)
         {
             app.Invoke(() =>
@@ -118,10 +134,12 @@ namespace RenvaVio.Tests
             }
         }
 
-        [Fact]
-        public void AnAppletThatNeverCompletesFails()
+        [Theory]
+        [InlineData("hang")] // the applet never completes
+        [InlineData("mute")] // the applet never returns to the boot program, which stops answering
+        public void AnAppletThatNeverCompletesFails(string applet)
         {
-            using (StandInDevice device = new StandInDevice("--mode", "boot", "--applet", "hang"))
+            using (StandInDevice device = new StandInDevice("--mode", "boot", "--applet", applet))
             using (AppUnderTest app = new AppUnderTest("/env:hang"))
             {
                 Assert.Equal(ProgrammerWorker.EResultCodeType.ERC_COMPLETED_FAIL, ProgramThroughTheWorker(app, device.Port));

@@ -508,7 +508,8 @@ namespace RenvaVio
             infoList.Clear();
             treeListView.SetObjects(infoList);
 
-            statusBar.ShowStatusItems(StatusBarExtra.EStatusDisplayItem.E_SDI_PROGRESS_BAR);
+            statusBar.ShowStatusItems(StatusBarExtra.EStatusDisplayItem.E_SDI_PROGRESS_BAR |
+                                      StatusBarExtra.EStatusDisplayItem.E_SDI_CANCEL_BUTTON);
 
             statusBar.LabelText = SRGeneral_Strings.Searching;
             // Resets the bar so progress from an earlier operation is not shown for the new
@@ -698,6 +699,7 @@ namespace RenvaVio
             // when the default folder is in use.
             if (!lastFrequencyFilePath.Equals(DefaultBinaryPath))
             {
+                openFileDialog.InitialDirectory = Path.GetDirectoryName(lastFrequencyFilePath);
                 openFileDialog.FileName = Path.GetFileName(lastFrequencyFilePath);
             }
             openFileDialog.Multiselect = false;

@@ -188,17 +188,19 @@ namespace RenvaVio.IniFileModel
             try
             {
                 xmlDocument                                                 = new XmlDocument();
-                TextReader xmlTextReader                                    = new StreamReader( path, encoding );
-                // With XmlResolver null, the reader does not fetch DTDs or other external
-                // resources named in the file.
-                XmlReader  xmlReader                                        = new XmlTextReader( xmlTextReader );
-                ((XmlTextReader)xmlReader).XmlResolver                      = null;
+                using ( TextReader xmlTextReader                            = new StreamReader( path, encoding ) )
+                {
+                    // With XmlResolver null, the reader does not fetch DTDs or other external
+                    // resources named in the file.
+                    XmlReader  xmlReader                                    = new XmlTextReader( xmlTextReader );
+                    ((XmlTextReader)xmlReader).XmlResolver                  = null;
 
-                // A parse error goes to the catch below and leaves initialised false.
-                xmlDocument.Load( xmlReader );
+                    // A parse error goes to the catch below and leaves initialised false.
+                    xmlDocument.Load( xmlReader );
 
-                ((XmlTextReader)xmlReader).Close();
-                xmlTextReader.Close();
+                    ((XmlTextReader)xmlReader).Close();
+                    xmlTextReader.Close();
+                }
             }
             catch ( Exception ex )
             {
@@ -263,11 +265,12 @@ namespace RenvaVio.IniFileModel
 
             try
             {
-                TextWriter textWriter                           = new StreamWriter( path, false, encoding );
+                using ( TextWriter textWriter                   = new StreamWriter( path, false, encoding ) )
+                {
+                    xmlDocument.Save( textWriter );
 
-                xmlDocument.Save( textWriter );
-
-                textWriter.Close();
+                    textWriter.Close();
+                }
             }
             catch ( Exception ex )
             {
@@ -551,7 +554,10 @@ namespace RenvaVio.IniFileModel
             XmlNode sectionNode = docElement.SelectSingleNode( GetSectionPath( section ) );
 
             if ( sectionNode != null )
+            {
                 docElement.RemoveChild( sectionNode );
+                dirty                                                       = true;
+            }
 
             return true;
         }

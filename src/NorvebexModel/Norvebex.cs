@@ -66,8 +66,7 @@ namespace RenvaVio.NorvebexModel
 
             try
             {
-                RegistryKey rk1 = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum");
-
+                using (RegistryKey rk1 = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum"))
                 foreach (string s3 in rk1.GetSubKeyNames())
                 {
                     using (RegistryKey rk2 = rk1.OpenSubKey(s3))

@@ -49,6 +49,8 @@ namespace RenvaVio.StatusBarModel
 
             e.Graphics.FillRectangle(barBrush, barRect);
             e.Graphics.FillRectangle(backBrush, spaceRect);
+            barBrush.Dispose();
+            backBrush.Dispose();
            
             //  respond to different number modes
             switch (numberMode)
@@ -61,9 +63,8 @@ namespace RenvaVio.StatusBarModel
 
                 case (ENumberMode.ENM_PERCENTAGE):
                 {
-                    // Shows the raw value with a "%" sign, which equals a true percentage only
-                    // when the range is 0 to 100.
-                    label.Text = value.ToString() + "%";
+                    // Shows the filled part of the range as a whole percentage.
+                    label.Text = ((int)progress).ToString() + "%";
                     break;
                 }
 

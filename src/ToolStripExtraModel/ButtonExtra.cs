@@ -73,6 +73,10 @@ namespace RenvaVio.ToolStripExtraModel
             set
             {
                 base.Image = (value);
+                if (!ReferenceEquals(unresponsiveImage, null))
+                {
+                    unresponsiveImage.Dispose();
+                }
                 if (ReferenceEquals(value, null))
                 {
                     unresponsiveImage = null;

@@ -56,7 +56,12 @@ namespace RenvaVio.Tests
             Assert.True(IniFile.ReadBool("options", "debug", false));
             Assert.Equal("none", IniFile.ReadString("options", "missing", "none"));
 
+            // A section deleted after a save is gone from the file too.
+            Assert.True(IniFile.Write());
             Assert.True(IniFile.DeleteSection("options"));
+            Assert.False(IniFile.TestForSection("options"));
+            Assert.True(IniFile.Write());
+            IniFile.Initialise();
             Assert.False(IniFile.TestForSection("options"));
         }
 

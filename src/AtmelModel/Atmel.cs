@@ -886,9 +886,9 @@ namespace RenvaVio.AtmelModel
         /// <summary>
         /// Polls once for completion after a fixed 700 ms pause, so each call takes at least that
         /// long. A failed read of the command word gives ER_STILL_RUNNING until timeoutMS has
-        /// passed since Go, then ER_TIMEOUT, so a dropped link ends by timeout. Completion is detected when the command word
-        /// equals the bitwise complement of the value Go() saved. For example, a saved 0x00000002
-        /// matches a read of 0xFFFFFFFD.
+        /// passed since Go, then ER_TIMEOUT, so a dropped link ends by timeout. Completion is
+        /// detected when the command word equals the bitwise complement of the value Go() saved.
+        /// For example, a saved 0x00000002 matches a read of 0xFFFFFFFD.
         /// </summary>
         public EResultType Test_For_Go_Completed(SerialPort serialPort, int timeoutMS)
         {

@@ -149,7 +149,8 @@ namespace RenvaVio.Tests
         {
             foreach (Form dialog in Application.OpenForms.Cast<Form>().ToList())
             {
-                if (dialog is MainForm || !dialog.Visible || answered.Contains(dialog))
+                // A dialog of another test's program is left to that program.
+                if (dialog is MainForm || dialog.InvokeRequired || !dialog.Visible || answered.Contains(dialog))
                 {
                     continue;
                 }
@@ -184,16 +185,18 @@ namespace RenvaVio.Tests
         }
 
         /// <summary>
-        /// Closes the program as a user would, answering Yes to its question.
+        /// Closes the program as a user would, answering Yes to its question, once each dialog's
+        /// loop has ended (ShowDialog then destroys its handle): a close inside that loop ends
+        /// the loop and leaves Mono's Application.Run running without its form.
         /// </summary>
         public void Dispose()
         {
             if (thread.IsAlive)
             {
                 Answers.Clear();
-                Answers.Enqueue("Yes");
+                Wait(() => answered.All(dialog => !dialog.IsHandleCreated));
                 Form.BeginInvoke(new Action(() => Form.Close()));
-                thread.Join(20000);
+                Assert.True(thread.Join(20000), "the program did not end");
             }
         }
 

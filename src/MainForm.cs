@@ -693,14 +693,14 @@ namespace RenvaVio
             openFileDialog.Filter = SRGeneral_Strings.BinaryFilter;
             openFileDialog.FilterIndex = 0;
             // The last chosen file path is remembered across runs in the INI file.
-            string lastFrequencyFilePath = IniFile.ReadString("mainForm", "binaryPath", DefaultBinaryPath);
-            openFileDialog.InitialDirectory = lastFrequencyFilePath;
+            string lastBinaryFilePath = IniFile.ReadString("mainForm", "binaryPath", DefaultBinaryPath);
+            openFileDialog.InitialDirectory = lastBinaryFilePath;
             // Preselects the stored file name only when a file was actually chosen before, not
             // when the default folder is in use.
-            if (!lastFrequencyFilePath.Equals(DefaultBinaryPath))
+            if (!lastBinaryFilePath.Equals(DefaultBinaryPath))
             {
-                openFileDialog.InitialDirectory = Path.GetDirectoryName(lastFrequencyFilePath);
-                openFileDialog.FileName = Path.GetFileName(lastFrequencyFilePath);
+                openFileDialog.InitialDirectory = Path.GetDirectoryName(lastBinaryFilePath);
+                openFileDialog.FileName = Path.GetFileName(lastBinaryFilePath);
             }
             openFileDialog.Multiselect = false;
             openFileDialog.Title = SRGeneral_Strings.BinaryTitle;

@@ -62,36 +62,36 @@ namespace RenvaVio.NorvebexModel
             // either case.
             Regex usbDeviceKey = new Regex(string.Format("^VID_{0:X4}.PID_{1:X4}", vid, pid), RegexOptions.IgnoreCase);
             List<string> portNameList = new List<string>();
-            List<string> norvebexPortNameList = new List<string>();
+            List<string> validPortNameList = new List<string>();
 
             try
             {
-                using (RegistryKey rk1 = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum"))
-                foreach (string s3 in rk1.GetSubKeyNames())
+                using (RegistryKey enumKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum"))
+                foreach (string enumeratorName in enumKey.GetSubKeyNames())
                 {
-                    using (RegistryKey rk2 = rk1.OpenSubKey(s3))
+                    using (RegistryKey enumeratorKey = enumKey.OpenSubKey(enumeratorName))
                     {
-                        foreach (string s in rk2.GetSubKeyNames())
+                        foreach (string deviceName in enumeratorKey.GetSubKeyNames())
                         {
-                            if (usbDeviceKey.Match(s).Success)
+                            if (usbDeviceKey.Match(deviceName).Success)
                             {
-                                using (RegistryKey rk3 = rk2.OpenSubKey(s))
+                                using (RegistryKey deviceKey = enumeratorKey.OpenSubKey(deviceName))
                                 {
-                                    foreach (string s2 in rk3.GetSubKeyNames())
+                                    foreach (string instanceName in deviceKey.GetSubKeyNames())
                                     {
                                         // Per-instance try: an instance with no "Device
-                                        // Parameters" key throws on rk5 and is skipped without
-                                        // ending the scan of its siblings.
+                                        // Parameters" key throws on parametersKey and is
+                                        // skipped without ending the scan of its siblings.
                                         try
                                         {
-                                            using (RegistryKey rk4 = rk3.OpenSubKey(s2))
+                                            using (RegistryKey instanceKey = deviceKey.OpenSubKey(instanceName))
                                             {
-                                                using (RegistryKey rk5 = rk4.OpenSubKey("Device Parameters"))
+                                                using (RegistryKey parametersKey = instanceKey.OpenSubKey("Device Parameters"))
                                                 {
                                                     // A missing PortName value adds null; the
                                                     // availability filter below drops it, since no live
                                                     // port name is null.
-                                                    portNameList.Add((string)rk5.GetValue("PortName"));
+                                                    portNameList.Add((string)parametersKey.GetValue("PortName"));
                                                 }
                                             }
                                         }
@@ -122,7 +122,7 @@ namespace RenvaVio.NorvebexModel
                 {
                     if (availablePortNameList.Contains(s))
                     {
-                        norvebexPortNameList.Add(s);
+                        validPortNameList.Add(s);
                     }
                 }
             }
@@ -130,10 +130,10 @@ namespace RenvaVio.NorvebexModel
             {
                 // If the live port list cannot be read, nothing is returned rather than stale
                 // registry names.
-                norvebexPortNameList.Clear();
+                validPortNameList.Clear();
             }
 
-            return norvebexPortNameList;
+            return validPortNameList;
         }
 
         public static bool Reboot(string portName)
@@ -334,7 +334,7 @@ namespace RenvaVio.NorvebexModel
         /// </summary>
         public static string GetFirmwareVersion(string portName)
         {
-            string serialNumber = null;
+            string firmwareVersion = null;
 
             try
             {
@@ -353,7 +353,7 @@ namespace RenvaVio.NorvebexModel
                         int end = reply.LastIndexOf(END_DATA_CHAR);
                         if ((start >= 0) && (end >= 0) && (start < end))
                         {
-                            serialNumber = reply.Substring(start + 1, end - start - 1);
+                            firmwareVersion = reply.Substring(start + 1, end - start - 1);
                         }
                     }
 
@@ -370,7 +370,7 @@ namespace RenvaVio.NorvebexModel
             {
             }
 
-            return serialNumber;
+            return firmwareVersion;
         }
     }
 }

@@ -154,38 +154,38 @@ namespace RenvaVio.ProgrammerWorkerModel
             // Raises any DoWork handlers attached from outside before the operation itself runs.
             base.OnDoWork(e);
 
-            StartParameter initialState = e.Argument as StartParameter;
+            StartParameter startParameter = e.Argument as StartParameter;
 
-            if (initialState == null)
+            if (startParameter == null)
             {
                 return;
             }
 
             // OnProgressChanged reads the mode from here. It must be set before any operation can
             // call ReportProgress.
-            completed.OperatingMode = initialState.OperatingMode;
+            completed.OperatingMode = startParameter.OperatingMode;
 
             try
             {
                 // A new Atmel is made for every run, and the finally block below always disposes
                 // it, even when an operation throws.
                 device = new Atmel();
-                switch (initialState.OperatingMode)
+                switch (startParameter.OperatingMode)
                 {
                     case EOperatingModeType.EOM_SEARCH:
                         result = OperationDeviceSearch();
                         break;
 
                     case EOperatingModeType.EOM_REBOOT:
-                        result = OperationRebootDevice(initialState.PortName);
+                        result = OperationRebootDevice(startParameter.PortName);
                         break;
 
                     case EOperatingModeType.EOM_PROGRAM:
-                        result = OperationProgramDevice(initialState.PortName, initialState.DeviceType);
+                        result = OperationProgramDevice(startParameter.PortName, startParameter.DeviceType);
                         break;
 
                     case EOperatingModeType.EOM_SET_TIME:
-                        result = OperationSyncTime(initialState.PortName);
+                        result = OperationSyncTime(startParameter.PortName);
                         break;
                 }
             }
@@ -239,7 +239,7 @@ namespace RenvaVio.ProgrammerWorkerModel
         private EResultCodeType OperationDeviceSearch()
         {
             List<string> boot = new List<string>();
-            List<string> unique = new List<string>();
+            List<string> programmed = new List<string>();
             string firmwareVersion = null;
             string serialNumber = null;
             Norvebex.EBluetoothMode bluetoothStatus = Norvebex.EBluetoothMode.EBM_UNKNOWN;
@@ -254,16 +254,16 @@ namespace RenvaVio.ProgrammerWorkerModel
             // Programmed devices are searched for only if no blank device turned up.
             if (boot.Count == 0)
             {
-                unique = Norvebex.GetNorvebexComPortNames();
-                if (unique.Count > 1)
+                programmed = Norvebex.GetNorvebexComPortNames();
+                if (programmed.Count > 1)
                 {
-                    unique.RemoveRange(1, unique.Count - 1);
+                    programmed.RemoveRange(1, programmed.Count - 1);
                 }
             }
 
             // Because of the trimming above, total is 0 or 1. At 0 neither loop runs, so the
             // divisions below never divide by zero.
-            int total = boot.Count + unique.Count;
+            int total = boot.Count + programmed.Count;
 
             for (int i = 0; i < boot.Count; i++)
             {
@@ -284,22 +284,22 @@ namespace RenvaVio.ProgrammerWorkerModel
                 Thread.Sleep(1000);
             }
 
-            for (int i = 0; i < unique.Count; i++)
+            for (int i = 0; i < programmed.Count; i++)
             {
                 if (CancellationPending)
                 {
                     return EResultCodeType.ERC_CANCELLED;
                 }
 
-                // These queries use unique[0]. The list holds at most one port, so this is the
-                // same port as unique[i].
-                firmwareVersion = Norvebex.GetFirmwareVersion(unique[0]);
-                serialNumber = Norvebex.GetSerialNumber(unique[0]);
-                bluetoothStatus = Norvebex.GetBluetoothStatus(unique[0]);
+                // These queries use programmed[0]. The list holds at most one port, so this is the
+                // same port as programmed[i].
+                firmwareVersion = Norvebex.GetFirmwareVersion(programmed[0]);
+                serialNumber = Norvebex.GetSerialNumber(programmed[0]);
+                bluetoothStatus = Norvebex.GetBluetoothStatus(programmed[0]);
 
                 int progressPercentage = 100 * (boot.Count + i + 1) / total;
                 ProgressParameter progressParameter = new ProgressParameter();
-                progressParameter.portName = unique[i];
+                progressParameter.portName = programmed[i];
                 progressParameter.firmwareVersion = firmwareVersion;
                 progressParameter.serialNumber = serialNumber;
                 progressParameter.bluetoothStatus = bluetoothStatus;

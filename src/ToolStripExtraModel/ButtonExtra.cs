@@ -25,7 +25,7 @@ namespace RenvaVio.ToolStripExtraModel
         {
             if (disposing)
             {
-                // The grey image is made by this class from Image, so this class must dispose it;
+                // The faded image is made by this class from Image, so this class must dispose it;
                 // the normal image belongs to the base Button.
                 if (!ReferenceEquals(unresponsiveImage, null))
                 {
@@ -85,7 +85,7 @@ namespace RenvaVio.ToolStripExtraModel
                 {
                     // The cast requires the image to be a Bitmap; any other Image type throws
                     // here.
-                    unresponsiveImage = ConvertToGrayscale((Bitmap)base.Image);
+                    unresponsiveImage = CreateFadedCopy((Bitmap)base.Image);
                 }
             }
         }
@@ -121,7 +121,7 @@ namespace RenvaVio.ToolStripExtraModel
                 //  dispose of the backbround brush
                 backgroundBrush.Dispose();
 
-                //  paint the feature images in grey colours
+                //  paint the faded image
                 if (!ReferenceEquals(unresponsiveImage, null))
                 {
                     Size borderSize = SystemInformation.BorderSize;
@@ -150,7 +150,7 @@ namespace RenvaVio.ToolStripExtraModel
         /// </summary>
         /// <param name="source"></param>
         /// <returns></returns>
-        protected Bitmap ConvertToGrayscale(Bitmap source)
+        protected Bitmap CreateFadedCopy(Bitmap source)
         {
             // These two results are not used.
             Color.White.ToArgb();

@@ -69,7 +69,7 @@ namespace RenvaVio
             // A missing or unparsable entry falls back to "-1, -1", which fails the non-negative
             // check, so the designer location is kept. For "120, 80" the second part is " 80",
             // which int.TryParse accepts despite the leading space.
-            string[] positionXy = IniFile.ReadString("mainForm", "windowPosition", "-1, -1").Split(',');
+            string[] positionXy = IniFile.ReadString(IniFile.MAIN_FORM, IniFile.WINDOW_POSITION, "-1, -1").Split(',');
             int x, y;
             if ((positionXy != null) && (positionXy.Length >= 2) &&
                (int.TryParse(positionXy[0], out x)) && (int.TryParse(positionXy[1], out y)) && (x >= 0) && (y >= 0))
@@ -85,7 +85,7 @@ namespace RenvaVio
 
             // A restarted instance is launched with /scan, so it searches for devices again as
             // soon as it loads.
-            if (CommandLine.ParameterExists("scan"))
+            if (CommandLine.ParameterExists(CommandLine.SCAN))
             {
                 searchButton_Click(null, null);
             }
@@ -112,7 +112,7 @@ namespace RenvaVio
             }
 
             // Save GUI settings to INI file
-            IniFile.WriteString("mainForm", "windowPosition", string.Format("{0}, {1}", Location.X, Location.Y));
+            IniFile.WriteString(IniFile.MAIN_FORM, IniFile.WINDOW_POSITION, string.Format("{0}, {1}", Location.X, Location.Y));
 
             // Write to file
             if (IniFile.IsDirty)
@@ -159,7 +159,7 @@ namespace RenvaVio
             startInfo.FileName = applicationFile;
             // Passes the scan switch that MainForm_Load checks, so the new process starts a search
             // immediately.
-            startInfo.Arguments = "/" + "scan";
+            startInfo.Arguments = CommandLine.PARAM_PREFIX_CHAR + CommandLine.SCAN;
 
             using (Process.Start(startInfo))
             {
@@ -330,7 +330,7 @@ namespace RenvaVio
                 {
                     enabled = false;
                 }
-                else if ((pivi.DeviceType != ProgrammerWorker.ProgressParameter.EDeviceType.ED_PROGRAMMED) && (!CommandLine.ParameterExists("engineeringMode")))
+                else if ((pivi.DeviceType != ProgrammerWorker.ProgressParameter.EDeviceType.ED_PROGRAMMED) && (!CommandLine.ParameterExists(CommandLine.ENGINEERING_MODE)))
                 {
                     enabled = false;
                 }
@@ -544,7 +544,7 @@ namespace RenvaVio
                     return;
 
                 case ProgrammerWorker.ProgressParameter.EDeviceType.ED_BLANK:
-                    if (!CommandLine.ParameterExists("engineeringMode"))
+                    if (!CommandLine.ParameterExists(CommandLine.ENGINEERING_MODE))
                     {
                         return;
                     }
@@ -693,7 +693,7 @@ namespace RenvaVio
             openFileDialog.Filter = SRGeneral_Strings.BinaryFilter;
             openFileDialog.FilterIndex = 0;
             // The last chosen file path is remembered across runs in the INI file.
-            string lastBinaryFilePath = IniFile.ReadString("mainForm", "binaryPath", DefaultBinaryPath);
+            string lastBinaryFilePath = IniFile.ReadString(IniFile.MAIN_FORM, IniFile.BINARY_PATH, DefaultBinaryPath);
             openFileDialog.InitialDirectory = lastBinaryFilePath;
             // Preselects the stored file name only when a file was actually chosen before, not
             // when the default folder is in use.
@@ -712,7 +712,7 @@ namespace RenvaVio
             }
 
             // Write to INI file
-            IniFile.WriteString("mainForm", "binaryPath", openFileDialog.FileName);
+            IniFile.WriteString(IniFile.MAIN_FORM, IniFile.BINARY_PATH, openFileDialog.FileName);
         }
 
         private void binaryDownloadButton_Click(object sender, EventArgs e)

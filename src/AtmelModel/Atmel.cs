@@ -838,9 +838,9 @@ namespace RenvaVio.AtmelModel
                     filename = APPLET_RESET_AND_GO;
                     break;
             }
-            // Applets are embedded resources under the prefix that AppletInternalFolder also
-            // returns. An unknown applet type returns null before any lookup.
-            return Resources.GetResourceAsBytes("Atmel._2_18.applets." + filename);
+            // Applets are embedded resources under the AppletInternalFolder prefix. An unknown
+            // applet type returns null before any lookup.
+            return Resources.GetResourceAsBytes(AppletInternalFolder + filename);
         }
 
         /// <summary>

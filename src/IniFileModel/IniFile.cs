@@ -114,7 +114,7 @@ namespace RenvaVio.IniFileModel
         public static void Initialise()
         {
             // Get the internal environment and see if it exists and write call this the external environment
-            environment = CommandLine.GetParameter( "env" );
+            environment = CommandLine.GetParameter( CommandLine.PARAM_ENV );
 
             // If the environment name is null then set it to the default
             if ( environment == null )

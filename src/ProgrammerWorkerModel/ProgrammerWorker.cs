@@ -357,7 +357,7 @@ namespace RenvaVio.ProgrammerWorkerModel
 
             Atmel.LowLevelInitMailBox mailBox = new Atmel.LowLevelInitMailBox(device);
             // Every mailbox field is sent as zero.
-            mailBox.parameters.header.command = 0;
+            mailBox.parameters.header.command = (uint)Atmel.EAppletCommandType.EAC_INIT;
             mailBox.parameters.header.status = 0;
             mailBox.parameters.body.comType = 0;
             mailBox.parameters.body.crystalFreq = 0;
@@ -479,7 +479,7 @@ namespace RenvaVio.ProgrammerWorkerModel
 
             // Write the FLASH programming applet's mail box
             Atmel.FlashMailBox mailBox = new Atmel.FlashMailBox(device);
-            mailBox.parameters.header.command = 0;
+            mailBox.parameters.header.command = (uint)Atmel.EAppletCommandType.EAC_INIT;
             mailBox.parameters.header.status = 0;
             mailBox.parameters.initCommandIn.bank = 0;
             mailBox.parameters.initCommandIn.comType = 0;
@@ -520,7 +520,7 @@ namespace RenvaVio.ProgrammerWorkerModel
             uint bufferAddress = mailBox.parameters.initCommandOut.bufferAddress;
             uint bufferSize = mailBox.parameters.initCommandOut.bufferSize;
 
-            string binaryPath = IniFile.ReadString("mainForm", "binaryPath", MainForm.DefaultBinaryPath);
+            string binaryPath = IniFile.ReadString(IniFile.MAIN_FORM, IniFile.BINARY_PATH, MainForm.DefaultBinaryPath);
             long fileLength = 0;
             long fileTotalBytesRead = 0;
             int lastProgress = -1;
@@ -570,7 +570,7 @@ namespace RenvaVio.ProgrammerWorkerModel
                             device.Boot_Write_Data(serialPort, bufferAddress, chunk);
 
                             // FLASH applet's mailBox
-                            mailBox.parameters.header.command = 2;
+                            mailBox.parameters.header.command = (uint)Atmel.EAppletCommandType.EAC_WRITE;
                             mailBox.parameters.header.status = 0;
                             mailBox.parameters.writeCommandIn.bufferAddr = bufferAddress;
                             mailBox.parameters.writeCommandIn.bufferSize = (uint)chunk.Length;
@@ -609,10 +609,10 @@ namespace RenvaVio.ProgrammerWorkerModel
                         }
 
                         // Perform the GPNVM programming
-                        mailBox.parameters.header.command = 6;
+                        mailBox.parameters.header.command = (uint)Atmel.EAppletCommandType.EAC_GPNVM;
                         mailBox.parameters.header.status = 0;
-                        mailBox.parameters.gpnvmCommandIn.action = 1;
-                        mailBox.parameters.gpnvmCommandIn.bitsOfNVM = 1;
+                        mailBox.parameters.gpnvmCommandIn.action = (uint)Atmel.EGpnvmModeType.EGM_SET;
+                        mailBox.parameters.gpnvmCommandIn.bitsOfNVM = (uint)Atmel.EGpnvmBitIndexType.EGBI_1_BOOT_MODE;
                         result = mailBox.Write(serialPort);
                         if (result != Atmel.EResultType.ER_SUCCESS)
                         {
@@ -652,8 +652,8 @@ namespace RenvaVio.ProgrammerWorkerModel
 
         /// <summary>
         /// Loads and runs the reset-and-go applet with the same zeroed init mailbox used for
-        /// flashing. It then sends command 6 and command 254 in that order, each started by its own
-        /// Go.
+        /// flashing. It then sends EAC_GPNVM and EAC_RESET_AND_GO in that order, each started by
+        /// its own Go.
         /// </summary>
         private EResultCodeType ResetAndGo(SerialPort serialPort)
         {
@@ -674,7 +674,7 @@ namespace RenvaVio.ProgrammerWorkerModel
 
             // Write the applet's mail box
             Atmel.FlashMailBox mailBox = new Atmel.FlashMailBox(device);
-            mailBox.parameters.header.command = 0;
+            mailBox.parameters.header.command = (uint)Atmel.EAppletCommandType.EAC_INIT;
             mailBox.parameters.header.status = 0;
             mailBox.parameters.initCommandIn.bank = 0;
             mailBox.parameters.initCommandIn.comType = 0;
@@ -708,10 +708,10 @@ namespace RenvaVio.ProgrammerWorkerModel
 
             // Perform the GPNVM programming and wait for the device to confirm it,
             // because it may take a while.
-            mailBox.parameters.header.command = 6;
+            mailBox.parameters.header.command = (uint)Atmel.EAppletCommandType.EAC_GPNVM;
             mailBox.parameters.header.status = 0;
-            mailBox.parameters.gpnvmCommandIn.action = 1;
-            mailBox.parameters.gpnvmCommandIn.bitsOfNVM = 1;
+            mailBox.parameters.gpnvmCommandIn.action = (uint)Atmel.EGpnvmModeType.EGM_SET;
+            mailBox.parameters.gpnvmCommandIn.bitsOfNVM = (uint)Atmel.EGpnvmBitIndexType.EGBI_1_BOOT_MODE;
             result = mailBox.Write(serialPort);
             if (result != Atmel.EResultType.ER_SUCCESS)
             {
@@ -740,7 +740,7 @@ namespace RenvaVio.ProgrammerWorkerModel
             }
 
             // Write the command to run the application.
-            mailBox.parameters.header.command = 254;
+            mailBox.parameters.header.command = (uint)Atmel.EAppletCommandType.EAC_RESET_AND_GO;
             mailBox.parameters.header.status = 0;
             result = mailBox.Write(serialPort);
             if (result != Atmel.EResultType.ER_SUCCESS)

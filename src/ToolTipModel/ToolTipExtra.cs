@@ -104,7 +104,7 @@ namespace RenvaVio.ToolTipModel
             totalHeight += paddingSize.Height;
 
             // take into account line height
-            totalHeight += 32;
+            totalHeight += 4 * LINE_SKIP_Y;
 
             //  get the tooltip size
             Size tooltipSize = new Size(maxWidth, totalHeight);

@@ -809,10 +809,9 @@ namespace RenvaVio.AtmelModel
             UInt32 address
             )
         {
-            int returnValue = 0;
             string commandText = String.Format("G{0:X8}#", address);
             serialPort.Write(commandText);
-            return (EResultType)returnValue;
+            return EResultType.ER_SUCCESS;
         }
 
         public byte[] LoadApplet(EAppletType applet)
@@ -849,10 +848,7 @@ namespace RenvaVio.AtmelModel
         /// </summary>
         public EResultType WriteApplet(SerialPort serialPort, byte[] applet)
         {
-            // Load low level init applet
-            uint address = APPLET_ADDR;
-            EResultType result = Boot_Write_Data(serialPort, address, applet);
-            return result;
+            return Boot_Write_Data(serialPort, APPLET_ADDR, applet);
         }
         #region Go Atmel
 

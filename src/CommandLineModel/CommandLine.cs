@@ -111,7 +111,7 @@ namespace RenvaVio.CommandLineModel
         {
             // An option given with no value is stored as an empty string, which is not null, so it
             // still counts as present.
-            return dictionary[key] != null ? true : false;
+            return dictionary[key] != null;
         }
     }
 }

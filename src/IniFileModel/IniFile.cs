@@ -192,13 +192,13 @@ namespace RenvaVio.IniFileModel
                 {
                     // With XmlResolver null, the reader does not fetch DTDs or other external
                     // resources named in the file.
-                    XmlReader  xmlReader                                    = new XmlTextReader( xmlTextReader );
-                    ((XmlTextReader)xmlReader).XmlResolver                  = null;
+                    XmlTextReader xmlReader                                 = new XmlTextReader( xmlTextReader );
+                    xmlReader.XmlResolver                                   = null;
 
                     // A parse error goes to the catch below and leaves initialised false.
                     xmlDocument.Load( xmlReader );
 
-                    ((XmlTextReader)xmlReader).Close();
+                    xmlReader.Close();
                     xmlTextReader.Close();
                 }
             }

@@ -750,7 +750,7 @@ namespace RenvaVio.ProgrammerWorkerModel
 
             // Don't check the result, because the response will always fail
             // even though the command has done its job.
-            result = device.Go(serialPort);
+            device.Go(serialPort);
 
             return EResultCodeType.ERC_OK;
         }

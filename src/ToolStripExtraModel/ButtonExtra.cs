@@ -152,10 +152,6 @@ namespace RenvaVio.ToolStripExtraModel
         /// <returns></returns>
         protected Bitmap CreateFadedCopy(Bitmap source)
         {
-            // These two results are not used.
-            Color.White.ToArgb();
-            SystemColors.Control.ToArgb();
-
             Bitmap bitmap;
 
             //  create a target bitmap to use for the image
@@ -180,12 +176,6 @@ namespace RenvaVio.ToolStripExtraModel
                     }
                     else
                     {
-                        int r, g, b;
-
-                        r = pixel.R;
-                        g = pixel.G;
-                        b = pixel.B;
-
                         //  halve the alpha of the pixel
                         bitmap.SetPixel(x, y, Color.FromArgb(pixel.A / 2, pixel.R, pixel.G, pixel.B));
                     }

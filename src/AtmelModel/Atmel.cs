@@ -332,7 +332,7 @@ namespace RenvaVio.AtmelModel
                 public UInt32 bitsOfNVM;
             }
 
-            // グローバル一意な番号を読み込むコマンド
+            // Read unique ID command
             [StructLayout(LayoutKind.Explicit)]
             public struct ReadUniqueCommandIn
             {
@@ -381,7 +381,7 @@ namespace RenvaVio.AtmelModel
                 [FieldOffset(8)]
                 public GpnvmCommandIn gpnvmCommandIn;
 
-                // グローバル一意な番号を読み込むコマンド
+                // Read unique ID command
                 [FieldOffset(8)]
                 public ReadUniqueCommandIn readUniqueCommandIn;
             }
@@ -675,7 +675,7 @@ namespace RenvaVio.AtmelModel
                 serialPort.BaudRate = 115200;
 
                 serialPort.Open();
-                // See if this is Sam-bootA
+                // See if this is Sam-ba boot
                 serialPort.ReadExisting();
                 serialPort.Write("T#");
                 // ReadTo throws TimeoutException after 500 ms without a prompt. The catch below

@@ -194,7 +194,7 @@ namespace RenvaVio.NorvebexModel
                     // Compose a command
                     string cmd = TIME_DATE_CMD;
                     DateTime dt = DateTime.Now;
-                    // Builds the command from local time, not UTC; at 9:05:07 on 3 March 2024 the
+                    // Builds the command from local time, not UTC; at 9:05:07 on 5 March 2024 the
                     // command reads "<008(2024-03-05,09:05:07)>" with the date fields zero-padded,
                     // e.g. year 2024, month 03, day 05.
                     cmd += String.Format(TIME_DATE_CMD_FORMAT, dt.Year, dt.Month, dt.Day, dt.Hour, dt.Minute, dt.Second);

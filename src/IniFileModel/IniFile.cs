@@ -199,7 +199,6 @@ namespace RenvaVio.IniFileModel
                     xmlDocument.Load( xmlReader );
 
                     xmlReader.Close();
-                    xmlTextReader.Close();
                 }
             }
             catch ( Exception ex )
@@ -268,8 +267,6 @@ namespace RenvaVio.IniFileModel
                 using ( TextWriter textWriter                   = new StreamWriter( path, false, encoding ) )
                 {
                     xmlDocument.Save( textWriter );
-
-                    textWriter.Close();
                 }
             }
             catch ( Exception ex )

@@ -13,19 +13,11 @@ namespace RenvaVio.Tests
     /// </summary>
     public class DeviceTests
     {
-        static AppUnderTest StartAndFind(StandInDevice device, params string[] args)
-        {
-            AppUnderTest app = new AppUnderTest(args.Concat(new[] { "/scan" }).ToArray());
-            app.Wait(() => app.List.Items.Count > 0);
-            app.WaitIdle();
-            return app;
-        }
-
         [Fact]
         public void ScanListsTheProgrammedDevice()
         {
             using (StandInDevice device = new StandInDevice("--serial", "A1234", "--firmware", "2.0.1", "--bluetooth", "on"))
-            using (AppUnderTest app = StartAndFind(device, "/env:devices"))
+            using (AppUnderTest app = AppUnderTest.StartAndFind("/env:devices"))
             {
                 Assert.Equal(new[] { device.Port + "|" + SRGeneral.NorvebexDevice + "|A1234|2.0.1|" + SRGeneral.Enabled }, app.Rows());
                 Assert.True(app.Responsive(t => t.eraseButton));
@@ -37,7 +29,7 @@ namespace RenvaVio.Tests
         public void SetClockSendsTheLocalTime()
         {
             using (StandInDevice device = new StandInDevice())
-            using (AppUnderTest app = StartAndFind(device, "/env:devices"))
+            using (AppUnderTest app = AppUnderTest.StartAndFind("/env:devices"))
             {
                 app.Click(t => t.syncTimeButton);
                 app.WaitForDialog(SRGeneral_Strings.SyncTimeOkText);
@@ -51,7 +43,7 @@ namespace RenvaVio.Tests
         public void SetClockRefusedShowsTheFailure()
         {
             using (StandInDevice device = new StandInDevice("--clock", "err"))
-            using (AppUnderTest app = StartAndFind(device, "/env:devices"))
+            using (AppUnderTest app = AppUnderTest.StartAndFind("/env:devices"))
             {
                 app.Click(t => t.syncTimeButton);
                 app.WaitForDialog(SRGeneral_Strings.SyncTimeFailText);
@@ -62,7 +54,7 @@ namespace RenvaVio.Tests
         public void BluetoothDialogNamesTheSerialNumberAndMode()
         {
             using (StandInDevice device = new StandInDevice("--serial", "B777", "--bluetooth", "off"))
-            using (AppUnderTest app = StartAndFind(device, "/env:devices"))
+            using (AppUnderTest app = AppUnderTest.StartAndFind("/env:devices"))
             {
                 app.Click(t => t.bluetoothButton);
                 app.WaitForDialog(SRGeneral_Strings.NorvebexSerialNumber("B777"));
@@ -76,7 +68,7 @@ namespace RenvaVio.Tests
         public void EraseRebootsIntoTheBootloaderAndListsItBlank()
         {
             using (StandInDevice device = new StandInDevice())
-            using (AppUnderTest app = StartAndFind(device, "/env:devices"))
+            using (AppUnderTest app = AppUnderTest.StartAndFind("/env:devices"))
             {
                 app.Click(t => t.eraseButton);
                 device.WaitFor("received <001(BOOT)>");
@@ -94,7 +86,7 @@ namespace RenvaVio.Tests
         public void EraseRefusedByTheDeviceFailsAndLeavesItProgrammed()
         {
             using (StandInDevice device = new StandInDevice("--reboot", "err"))
-            using (AppUnderTest app = StartAndFind(device, "/env:devices"))
+            using (AppUnderTest app = AppUnderTest.StartAndFind("/env:devices"))
             {
                 ProgrammerWorker.EResultCodeType? eraseResult = null;
                 app.Invoke(() => { app.Worker.RunWorkerCompleted += (s, e) => eraseResult = eraseResult ?? app.LastResult(); return true; });
@@ -111,7 +103,7 @@ namespace RenvaVio.Tests
         public void EngineeringModeOffersEraseOnABlankDevice()
         {
             using (StandInDevice device = new StandInDevice("--mode", "boot"))
-            using (AppUnderTest app = StartAndFind(device, "/env:devices", "/engineeringMode"))
+            using (AppUnderTest app = AppUnderTest.StartAndFind("/env:devices", "/engineeringMode"))
             {
                 Assert.Equal(SRGeneral.BlankDevice, app.SelectedRow().DeviceName);
                 Assert.True(app.Responsive(t => t.eraseButton));

@@ -26,10 +26,7 @@ namespace RenvaVio.Tests
         {
             AppUnderTest.WriteSettings(environment, "<section name=\"thisFile\"><entry name=\"version\">1</entry></section>" +
                 (firmware == null ? "" : "<section name=\"mainForm\"><entry name=\"binaryPath\">" + firmware + "</entry></section>"));
-            AppUnderTest app = new AppUnderTest("/env:" + environment, "/scan");
-            app.Wait(() => app.List.Items.Count > 0);
-            app.WaitIdle();
-            return app;
+            return AppUnderTest.StartAndFind("/env:" + environment);
         }
 
         static void AssertProgrammedAndRestarted(AppUnderTest app, StandInDevice device, string firmware)

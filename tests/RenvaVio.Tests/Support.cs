@@ -57,6 +57,17 @@ namespace RenvaVio.Tests
             Wait(() => Form.Visible);
         }
 
+        /// <summary>
+        /// Starts the program with /scan and waits until it lists the device and is idle.
+        /// </summary>
+        public static AppUnderTest StartAndFind(params string[] args)
+        {
+            AppUnderTest app = new AppUnderTest(args.Concat(new[] { "/scan" }).ToArray());
+            app.Wait(() => app.List.Items.Count > 0);
+            app.WaitIdle();
+            return app;
+        }
+
         public bool Closed { get { return !thread.IsAlive; } }
 
         public T Get<T>(string field)
